@@ -170,7 +170,7 @@ namespace MVCGrid.Models
             html.Append("</tbody></table>");
 
             int first = (page - 1) * (paging ? itemsPerPage : 0), total = result?.TotalRecords ?? items.Count;
-            html.Append("<div class=\"summary\">").Append(HttpUtility.HtmlEncode(string.Format(summary, items.Count == 0 ? 0 : first + 1, first + items.Count, total))).Append("</div>");
+            html.Append("<div class=\"summary\">").Append(HttpUtility.HtmlEncode(string.Format(summary, items.Count == 0 ? 0 : first + 1, items.Count == 0 ? 0 : first + items.Count, total))).Append("</div>");
             if (page > 1)
                 html.Append("<a class=\"previous\" href=\"" + Link(query, prefix + "page", (page - 1).ToString()) + "\">" + HttpUtility.HtmlEncode(previousCaption) + "</a> ");
             if (first + items.Count < total)

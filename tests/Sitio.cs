@@ -33,8 +33,11 @@ namespace CalculadoraTallas.Tests
         public HttpResponseMessage Login(string usuario, string password) =>
             Send(HttpMethod.Post, "/Account/Login", new() { ["usuario"] = usuario, ["password"] = password });
 
-        public HttpResponseMessage Send(HttpMethod method, string path, Dictionary<string, string> form = null) =>
-            client.Send(new HttpRequestMessage(method, path) { Content = form == null ? null : new FormUrlEncodedContent(form) });
+        public HttpResponseMessage Send(HttpMethod method, string path, Dictionary<string, string> form = null, string json = null) =>
+            client.Send(new HttpRequestMessage(method, path)
+            {
+                Content = json != null ? new StringContent(json, System.Text.Encoding.UTF8, "application/json") : form == null ? null : new FormUrlEncodedContent(form)
+            });
 
         /// <summary>Where a GET of path redirects to, without the query string; null when it doesn't.</summary>
         public string Redireccion(string path) => Send(HttpMethod.Get, path).Headers.Location?.OriginalString.Split('?')[0];
