@@ -1,5 +1,3 @@
-using System.Net.Http;
-using System.Text.Json;
 using Xunit;
 
 namespace CalculadoraTallas.Tests
@@ -9,9 +7,6 @@ namespace CalculadoraTallas.Tests
         private readonly Sitio admin = Sitio.Como(Sitio.Admin);
 
         private static int Id(string actividad) => int.Parse(Sitio.Sql($"SELECT id FROM \"CAL_SEC_Activity\" WHERE activity = '{actividad}'"));
-
-        private static string Json(Sitio sitio, string accion, object datos) =>
-            sitio.Send(HttpMethod.Post, "/Config/" + accion, null, JsonSerializer.Serialize(datos)).Content.ReadAsStringAsync().Result;
 
         [Fact]
         public void GetPerfilesSinRoot()
@@ -32,7 +27,7 @@ namespace CalculadoraTallas.Tests
         [Fact]
         public void GetPermissionProfileDevuelveLasMarcas()
         {
-            string json = Json(admin, "GetPermissionProfile", new { profile = "CONSULTA", activities = new[] { Id("MENU_INPUTS"), Id("INPUTS_NEW_SEASON") } });
+            string json = admin.PostJson("/Config/GetPermissionProfile", new { profile = "CONSULTA", activities = new[] { Id("MENU_INPUTS"), Id("INPUTS_NEW_SEASON") } });
             Assert.Contains($"{{\"id\":{Id("MENU_INPUTS")},\"description\":\"Menú Parámetros\",\"EXIST\":\"S\"}}", json);
             Assert.Contains($"{{\"id\":{Id("INPUTS_NEW_SEASON")},\"description\":\"Nueva temporada\",\"EXIST\":\"N\"}}", json);
         }
@@ -43,7 +38,7 @@ namespace CalculadoraTallas.Tests
             int menu = Id("MENU_DASHBOARD"), nueva = Id("INPUTS_NEW_SEASON");
             try
             {
-                Assert.Equal("true", Json(admin, "SetPermissionProfile", new { profile = "CONSULTA", activities = new[] { menu, nueva }, permissions = new[] { nueva } }));
+                Assert.Equal("true", admin.PostJson("/Config/SetPermissionProfile", new { profile = "CONSULTA", activities = new[] { menu, nueva }, permissions = new[] { nueva } }));
                 Assert.Equal($"{nueva}", Sitio.Sql($"SELECT \"idActivity\" FROM \"CAL_SEC_Permission\" WHERE \"idProfile\" = 2 AND \"idActivity\" IN ({menu}, {nueva})"));
                 Assert.Contains("Eliminación de la actividad MENU_DASHBOARD al perfil CONSULTA", Sitio.Sql("SELECT \"descriptionLog\" FROM \"CAL_Logs\""));
                 string home = Sitio.Como(Sitio.Consulta).Get("/Home/Index");
@@ -52,14 +47,14 @@ namespace CalculadoraTallas.Tests
             }
             finally
             {
-                Json(admin, "SetPermissionProfile", new { profile = "CONSULTA", activities = new[] { menu, nueva }, permissions = new[] { menu } });
+                admin.PostJson("/Config/SetPermissionProfile", new { profile = "CONSULTA", activities = new[] { menu, nueva }, permissions = new[] { menu } });
             }
         }
 
         [Fact]
         public void SinPermisoDeConfiguracionSeRechaza()
         {
-            Assert.StartsWith("No tiene permisos para editar", Json(Sitio.Como(Sitio.Consulta), "SetPermissionProfile", new { profile = "CONSULTA", activities = new[] { 1 }, permissions = new[] { 1 } }));
+            Assert.StartsWith("No tiene permisos para editar", Sitio.Como(Sitio.Consulta).PostJson("/Config/SetPermissionProfile", new { profile = "CONSULTA", activities = new[] { 1 }, permissions = new[] { 1 } }));
         }
     }
 }

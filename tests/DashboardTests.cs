@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Net.Http;
 using System.Text.Json;
 using Xunit;
 
@@ -10,9 +9,6 @@ namespace CalculadoraTallas.Tests
     {
         private static readonly int Anio = DateTime.Now.Year;
         private readonly Sitio admin = Sitio.Como(Sitio.Admin);
-
-        private static string Json(Sitio sitio, string accion, object datos) =>
-            sitio.Send(HttpMethod.Post, "/Dashboard/" + accion, null, JsonSerializer.Serialize(datos)).Content.ReadAsStringAsync().Result;
 
         private static object Nodo(string temporada, object share) => new
         {
@@ -42,7 +38,7 @@ namespace CalculadoraTallas.Tests
         [Fact]
         public void ActualizarShareCambiaYRegistra()
         {
-            Assert.Equal("\"ok\"", Json(admin, "ActualizarShare", Nodo($"PV {Anio}", new[] { new { size = "XS", share = 0.05m } })));
+            Assert.Equal("\"ok\"", admin.PostJson("/Dashboard/ActualizarShare", Nodo($"PV {Anio}", new[] { new { size = "XS", share = 0.05m } })));
             Assert.Equal("0.0500", Sitio.Sql("SELECT share " + Jerseys + $"season = 'PV {Anio}' AND size = 'XS'"));
             Assert.Contains("Cuello alto - LETRAS - XS de la temporada PV " + Anio, Sitio.Sql("SELECT \"descriptionLog\" FROM \"CAL_Logs\" WHERE type = 'Actualización de Share'"));
         }
@@ -51,16 +47,16 @@ namespace CalculadoraTallas.Tests
         public void AgregarShareAgregaYNoRepite()
         {
             var nodo = Nodo($"OI {Anio}", new[] { new { size = "S", share = 0.4m }, new { size = "M", share = 0.6m } });
-            Assert.Equal("\"\"", Json(admin, "AgregarShare", nodo));
+            Assert.Equal("\"\"", admin.PostJson("/Dashboard/AgregarShare", nodo));
             Assert.Equal("S 0.4000|M 0.6000", Sitio.Sql("SELECT size || ' ' || share " + Jerseys + $"season = 'OI {Anio}' ORDER BY size DESC").Replace("\n", "|"));
-            Assert.Equal("\"1\"", Json(admin, "AgregarShare", nodo));
+            Assert.Equal("\"1\"", admin.PostJson("/Dashboard/AgregarShare", nodo));
         }
 
         [Fact]
         public void ConsultarCargaElHistoricoYRechazaUnaCargaEnCurso()
         {
             var carga = new { temporada = $"OI {Anio - 1}", semanas = 4 };
-            Assert.Equal("true", Json(admin, "Consultar", carga));
+            Assert.Equal("true", admin.PostJson("/Dashboard/Consultar", carga));
             // Semanas 17 a 20 del almacen: S, M y L suman 114, 154 y 194.
             Assert.Equal("S 114.00 0.2468|M 154.00 0.3333|L 194.00 0.4199",
                 Sitio.Sql("SELECT size || ' ' || sales || ' ' || share " + Jerseys + $"season = 'OI {Anio - 1}' ORDER BY sales").Replace("\n", "|"));
@@ -68,7 +64,7 @@ namespace CalculadoraTallas.Tests
             Sitio.Sql("INSERT INTO \"CAL_ProcessTera\" (\"mxUser\", season, \"startHour\", running) VALUES ('X', 'X', now(), true)");
             try
             {
-                Assert.Equal("false", Json(admin, "Consultar", carga));
+                Assert.Equal("false", admin.PostJson("/Dashboard/Consultar", carga));
             }
             finally
             {
@@ -79,7 +75,7 @@ namespace CalculadoraTallas.Tests
         [Fact]
         public void SinPermisoDeEdicionRecibeElRechazo()
         {
-            Assert.StartsWith("No tiene permisos editar", Json(Sitio.Como(Sitio.Consulta), "ActualizarShare", Nodo($"PV {Anio}", new[] { new { size = "XS", share = 0.9m } })));
+            Assert.StartsWith("No tiene permisos editar", Sitio.Como(Sitio.Consulta).PostJson("/Dashboard/ActualizarShare", Nodo($"PV {Anio}", new[] { new { size = "XS", share = 0.9m } })));
         }
     }
 }

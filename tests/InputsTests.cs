@@ -1,5 +1,4 @@
 using System;
-using System.Text.Json;
 using Xunit;
 
 namespace CalculadoraTallas.Tests
@@ -40,8 +39,7 @@ namespace CalculadoraTallas.Tests
         {
             string id = Sitio.Sql($"SELECT \"idParam\" FROM \"CAL_Params\" WHERE \"paramCode\" = 'SEMANAS' AND season = 'OI {Anio}' AND division = 'Hombre'");
             var parametro = new { idParam = id, paramCode = "SEMANAS", season = $"OI {Anio}", division = "Hombre", paramValue = "8" };
-            string json = JsonSerializer.Serialize(new { parametros = new[] { parametro } });
-            Assert.Equal("true", admin.Send(System.Net.Http.HttpMethod.Post, "/Inputs/UpdateParametros", null, json).Content.ReadAsStringAsync().Result);
+            Assert.Equal("true", admin.PostJson("/Inputs/UpdateParametros", new { parametros = new[] { parametro } }));
             Assert.Equal("8", Sitio.Sql($"SELECT \"paramValue\" FROM \"CAL_Params\" WHERE \"idParam\" = {id}"));
             Assert.Contains($"Semanas de histórico de 12 a 8 para Hombre - OI {Anio}", Sitio.Sql("SELECT \"descriptionLog\" FROM \"CAL_Logs\""));
         }

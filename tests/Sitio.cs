@@ -39,6 +39,9 @@ namespace CalculadoraTallas.Tests
                 Content = json != null ? new StringContent(json, System.Text.Encoding.UTF8, "application/json") : form == null ? null : new FormUrlEncodedContent(form)
             });
 
+        public string PostJson(string path, object datos) =>
+            Send(HttpMethod.Post, path, null, System.Text.Json.JsonSerializer.Serialize(datos)).Content.ReadAsStringAsync().Result;
+
         /// <summary>Where a GET of path redirects to, without the query string; null when it doesn't.</summary>
         public string Redireccion(string path) => Send(HttpMethod.Get, path).Headers.Location?.OriginalString.Split('?')[0];
 
