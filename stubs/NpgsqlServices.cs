@@ -1,6 +1,8 @@
 // Stand-in for Entity Framework's SQL Server provider: EF's own SqlProviderServices writes the SQL,
 // this class rewrites it for PostgreSQL and runs it through Npgsql. Registered in Web.config for
 // the invariant name "Npgsql".
+using System;
+using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.Entity.Core.Common;
 using System.Data.Entity.Core.Common.CommandTrees;
@@ -36,7 +38,7 @@ namespace CalculadoraTallas.Stubs
                     ParameterName = p.ParameterName.TrimStart('@'),
                     Direction = p.Direction,
                     DbType = p.DbType,
-                    Value = p.Value ?? System.DBNull.Value
+                    Value = p.Value ?? DBNull.Value
                 });
             }
             return CreateCommandDefinition(cmd);
@@ -51,7 +53,7 @@ namespace CalculadoraTallas.Stubs
         public static string Rewrite(string sql)
         {
             var sb = new StringBuilder();
-            var limits = new System.Collections.Generic.Stack<System.Tuple<int, string>>();
+            var limits = new Stack<Tuple<int, string>>();
             int depth = 0;
             for (int i = 0; i < sql.Length; i++)
             {
@@ -87,7 +89,7 @@ namespace CalculadoraTallas.Stubs
                         Match top = Top.Match(sql, i + 2);
                         if (sql[i + 1] == ' ' && top.Success)
                         {
-                            limits.Push(System.Tuple.Create(depth, top.Groups[1].Value));
+                            limits.Push(Tuple.Create(depth, top.Groups[1].Value));
                             sb.Append(' ');
                             i = top.Index + top.Length - 1;
                         }
@@ -100,7 +102,7 @@ namespace CalculadoraTallas.Stubs
             return Regex.Replace(text, @"^DELETE ", "DELETE FROM ", RegexOptions.Multiline);
         }
 
-        private static void CloseLimits(StringBuilder sb, System.Collections.Generic.Stack<System.Tuple<int, string>> limits, int depth)
+        private static void CloseLimits(StringBuilder sb, Stack<Tuple<int, string>> limits, int depth)
         {
             while (limits.Count > 0 && limits.Peek().Item1 >= depth)
                 sb.Append(" LIMIT ").Append(limits.Pop().Item2);
