@@ -1,4 +1,3 @@
-using System.Net.Http;
 using Xunit;
 
 namespace CalculadoraTallas.Tests
