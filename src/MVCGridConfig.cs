@@ -285,6 +285,12 @@ namespace CalculadoraTallas
                                 else
                                     listSales = listSales.OrderByDescending(c => c.sales);
                                 break;
+                            case "share":
+                                if (options.SortDirection == MVCGrid.Models.SortDirection.Asc)
+                                    listSales = listSales.OrderBy(c => c.share);
+                                else
+                                    listSales = listSales.OrderByDescending(c => c.share);
+                                break;
                             case "tipotalla":
                                 if (options.SortDirection == MVCGrid.Models.SortDirection.Asc)
                                     listSales = listSales.OrderBy(c => c.typeSize);
@@ -304,8 +310,9 @@ namespace CalculadoraTallas
                 }
                 return result;
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Log.SaveLog("ERROR", e.Message ?? "");
                 return new QueryResult<CAL_Sales>() { Items = new List<CAL_Sales>(), TotalRecords = 0 };
             }
         }
@@ -410,8 +417,9 @@ namespace CalculadoraTallas
                 }
                 return result;
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Log.SaveLog("ERROR", e.Message ?? "");
                 return new QueryResult<CAL_PackAQuantity>() { Items = new List<CAL_PackAQuantity>(), TotalRecords = 0 };
             }
         }
@@ -494,8 +502,9 @@ namespace CalculadoraTallas
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Log.SaveLog("ERROR", e.Message ?? "");
                 return new QueryResult<Activities>() { Items = new List<Activities>(), TotalRecords = 0 };
             }
         }

@@ -27,7 +27,7 @@ namespace CalculadoraTallas.Tests
         [Fact]
         public void GetPermissionProfileDevuelveLasMarcas()
         {
-            string json = admin.PostJson("/Config/GetPermissionProfile", new { profile = "CONSULTA", activities = new[] { Id("MENU_INPUTS"), Id("INPUTS_NEW_SEASON") } });
+            string json = admin.PostDatos("/Config/GetPermissionProfile", new { profile = "CONSULTA", activities = new[] { Id("MENU_INPUTS"), Id("INPUTS_NEW_SEASON") } });
             Assert.Contains($"{{\"id\":{Id("MENU_INPUTS")},\"description\":\"Menú Parámetros\",\"EXIST\":\"S\"}}", json);
             Assert.Contains($"{{\"id\":{Id("INPUTS_NEW_SEASON")},\"description\":\"Nueva temporada\",\"EXIST\":\"N\"}}", json);
         }
@@ -38,23 +38,26 @@ namespace CalculadoraTallas.Tests
             int menu = Id("MENU_DASHBOARD"), nueva = Id("INPUTS_NEW_SEASON");
             try
             {
-                Assert.Equal("true", admin.PostJson("/Config/SetPermissionProfile", new { profile = "CONSULTA", activities = new[] { menu, nueva }, permissions = new[] { nueva } }));
+                Assert.Equal("true", admin.PostDatos("/Config/SetPermissionProfile", new { profile = "CONSULTA", activities = new[] { menu, nueva }, permissions = new[] { nueva } }));
                 Assert.Equal($"{nueva}", Sitio.Sql($"SELECT \"idActivity\" FROM \"CAL_SEC_Permission\" WHERE \"idProfile\" = 2 AND \"idActivity\" IN ({menu}, {nueva})"));
                 Assert.Contains("Eliminación de la actividad MENU_DASHBOARD al perfil CONSULTA", Sitio.Sql("SELECT \"descriptionLog\" FROM \"CAL_Logs\""));
                 string home = Sitio.Como(Sitio.Consulta).Get("/Home/Index");
                 Assert.DoesNotContain("href=\"/Dashboard\"", home);
                 Assert.Contains("href=\"/Inputs\"", home);
+                // Sin ninguna casilla marcada, la lista de permisos llega vacia y se quitan todos.
+                Assert.Equal("true", admin.PostDatos("/Config/SetPermissionProfile", new { profile = "CONSULTA", activities = new[] { nueva }, permissions = new int[0] }));
+                Assert.Equal("", Sitio.Sql($"SELECT \"idActivity\" FROM \"CAL_SEC_Permission\" WHERE \"idProfile\" = 2 AND \"idActivity\" = {nueva}"));
             }
             finally
             {
-                admin.PostJson("/Config/SetPermissionProfile", new { profile = "CONSULTA", activities = new[] { menu, nueva }, permissions = new[] { menu } });
+                admin.PostDatos("/Config/SetPermissionProfile", new { profile = "CONSULTA", activities = new[] { menu, nueva }, permissions = new[] { menu } });
             }
         }
 
         [Fact]
         public void SinPermisoDeConfiguracionSeRechaza()
         {
-            Assert.StartsWith("No tiene permisos para editar", Sitio.Como(Sitio.Consulta).PostJson("/Config/SetPermissionProfile", new { profile = "CONSULTA", activities = new[] { 1 }, permissions = new[] { 1 } }));
+            Assert.StartsWith("No tiene permisos para editar", Sitio.Como(Sitio.Consulta).PostDatos("/Config/SetPermissionProfile", new { profile = "CONSULTA", activities = new[] { 1 }, permissions = new[] { 1 } }));
         }
     }
 }

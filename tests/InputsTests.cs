@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Net.Http;
 using Xunit;
 
 namespace CalculadoraTallas.Tests
@@ -38,19 +40,37 @@ namespace CalculadoraTallas.Tests
         public void UpdateParametrosGuardaYRegistra()
         {
             string id = Sitio.Sql($"SELECT \"idParam\" FROM \"CAL_Params\" WHERE \"paramCode\" = 'SEMANAS' AND season = 'OI {Anio}' AND division = 'Hombre'");
-            var parametro = new { idParam = id, paramCode = "SEMANAS", season = $"OI {Anio}", division = "Hombre", paramValue = "8" };
-            Assert.Equal("true", admin.PostJson("/Inputs/UpdateParametros", new { parametros = new[] { parametro } }));
-            Assert.Equal("8", Sitio.Sql($"SELECT \"paramValue\" FROM \"CAL_Params\" WHERE \"idParam\" = {id}"));
+            var campos = new Dictionary<string, string> { ["parametros[0].idParam"] = id, ["parametros[0].paramCode"] = "SEMANAS", ["parametros[0].season"] = $"OI {Anio}", ["parametros[0].division"] = "Hombre", ["parametros[0].paramValue"] = "8" };
+            Assert.Equal("true", admin.Post("/Inputs/UpdateParametros", campos));
             Assert.Contains($"Semanas de histórico de 12 a 8 para Hombre - OI {Anio}", Sitio.Sql("SELECT \"descriptionLog\" FROM \"CAL_Logs\""));
+            // Sin el token de la pagina, o por GET, no se cambia nada.
+            campos["parametros[0].paramValue"] = "9";
+            admin.Send(HttpMethod.Post, "/Inputs/UpdateParametros", campos);
+            admin.Send(HttpMethod.Get, "/Inputs/UpdateParametros?" + new FormUrlEncodedContent(campos).ReadAsStringAsync().Result);
+            Assert.Equal("8", Sitio.Sql($"SELECT \"paramValue\" FROM \"CAL_Params\" WHERE \"idParam\" = {id}"));
         }
 
         [Fact]
         public void AddParametrosTemporadaCreaUnaVez()
         {
-            var nueva = new System.Collections.Generic.Dictionary<string, string> { ["temporada"] = "PV", ["anio"] = $" {Anio + 1}", ["division"] = "Hombre" };
+            var nueva = new Dictionary<string, string> { ["temporada"] = "PV", ["anio"] = $" {Anio + 1}", ["division"] = "Hombre" };
             Assert.Equal("true", admin.Post("/Inputs/AddParametrosTemporada", nueva));
             Assert.Equal("4", Sitio.Sql($"SELECT count(*) FROM \"CAL_Params\" WHERE season = 'PV {Anio + 1}' AND division = 'Hombre'"));
             Assert.Equal("Error al agregar una nueva temporada-division", admin.Post("/Inputs/AddParametrosTemporada", nueva));
+        }
+
+        [Fact]
+        public void ElPermisoDeNuevaTemporadaBastaParaCrearla()
+        {
+            Sitio.Sql("INSERT INTO \"CAL_SEC_Permission\" (\"idActivity\", \"idProfile\") SELECT id, 2 FROM \"CAL_SEC_Activity\" WHERE activity = 'INPUTS_NEW_SEASON'");
+            try
+            {
+                Assert.Equal("true", Sitio.Como(Sitio.Consulta).Post("/Inputs/AddParametrosTemporada", new() { ["temporada"] = "OI", ["anio"] = $" {Anio + 1}", ["division"] = "Mujer" }));
+            }
+            finally
+            {
+                Sitio.Sql("DELETE FROM \"CAL_SEC_Permission\" WHERE \"idProfile\" = 2 AND \"idActivity\" = (SELECT id FROM \"CAL_SEC_Activity\" WHERE activity = 'INPUTS_NEW_SEASON')");
+            }
         }
 
         [Fact]

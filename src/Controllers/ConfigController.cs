@@ -84,6 +84,7 @@ namespace CalculadoraTallas.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult SetPermissionProfile(string profile, List<int> activities, List<int> permissions)
         {
             try
@@ -98,6 +99,8 @@ namespace CalculadoraTallas.Controllers
                 {
                     var idProfile = con.CAL_SEC_Profile.Where(x => x.profile == profile).Select(x => x.id).FirstOrDefault();
 
+                    // With every permission unchecked, the list binds as null.
+                    permissions = permissions ?? new List<int>();
                     var activitiesDel = activities.Except(permissions).ToList();
 
                     (from s in con.CAL_SEC_Permission join p in activitiesDel on s.idActivity equals p select new {idActivity = s.idActivity, idProfile = s.idProfile}).Where(x => x.idProfile == idProfile).ToList().ForEach(s => 

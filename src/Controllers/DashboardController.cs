@@ -36,6 +36,7 @@ namespace CalculadoraTallas.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult Consultar(string temporada, int semanas)
         {
             // Response.Write puts the message ahead of the null JSON body, so the client sees the
@@ -87,8 +88,8 @@ namespace CalculadoraTallas.Controllers
                 Log.SaveLog("ERROR", e.Message ?? "");
                 terminarProceso(idProceso, false);
                 // The response distinguishes three outcomes: false means another load is running,
-                // true means success, and the serialized exception means failure.
-                return Json(e);
+                // true means success, and the error message means failure.
+                return Json(e.Message);
             }
         }
 
@@ -202,6 +203,7 @@ namespace CalculadoraTallas.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult ActualizarShare(string division, string subdivision, string grupo, string familia, string subfamilia, string temporada, string tipotalla, List<ShareSize> share)
         {
 
@@ -214,6 +216,7 @@ namespace CalculadoraTallas.Controllers
                 }
 
                 using (CalculadoraEntities con = new CalculadoraEntities())
+                using (var transaccion = con.Database.BeginTransaction())
                 {
                     // The seven columns together identify one product node in one season and size
                     // type. Each size in that group is expected to match at most one row.
@@ -222,8 +225,8 @@ namespace CalculadoraTallas.Controllers
                     share.ForEach(ele =>
                     {
                         // A size sent by the client that has no matching row gives null here.
-                        // Reading val.share then throws, and no changes are saved because
-                        // SaveChanges is never reached.
+                        // Reading val.share then throws, and neither changes nor log entries are
+                        // kept because the transaction is never committed.
                         var val = elementos.Where(s => s.size == ele.size).FirstOrDefault();
                         // The old value is captured before it is overwritten so the log can record
                         // it as "from va to new".
@@ -232,9 +235,8 @@ namespace CalculadoraTallas.Controllers
                         {
                             val.share = ele.share;
                             con.Entry(val).State = EntityState.Modified;
-                            // Each log call runs its stored procedure immediately, outside
-                            // SaveChanges. If the save later fails, the log entries remain without
-                            // the share changes.
+                            // Each log call runs its stored procedure in the same transaction as
+                            // SaveChanges, so the log entries stay only with the share changes.
                             con.SP_CAL_Logs(User.Identity.Name, "Actualización de Share", "Actualización de Share para la EC " + division + " - " + subdivision + " - " + grupo + " - " + familia + " - " + subfamilia + " - " + tipotalla + " - " + ele.size + " de la temporada " + temporada + " de " + va + " a " + ele.share);
                         }
 
@@ -242,6 +244,7 @@ namespace CalculadoraTallas.Controllers
                     // All share edits are saved together in one SaveChanges call, after every size
                     // has been compared.
                     con.SaveChanges();
+                    transaccion.Commit();
 
                     
 
@@ -394,6 +397,7 @@ namespace CalculadoraTallas.Controllers
 
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult AgregarShare(string division, string subdivision, string grupo, string familia, string subfamilia, string temporada, string tipotalla, List<ShareSize> share)
         {
 
@@ -406,6 +410,7 @@ namespace CalculadoraTallas.Controllers
                 }
 
                 using (CalculadoraEntities con = new CalculadoraEntities())
+                using (var transaccion = con.Database.BeginTransaction())
                 {
                     // A new share is refused if any row already exists for this group, so adding
                     // can never duplicate or partly overlap sizes. The client receives "1" for
@@ -432,8 +437,8 @@ namespace CalculadoraTallas.Controllers
                             eNew.typeSize = tipotalla;
                             eNew.share = sha.share;
                             con.CAL_Sales.Add(eNew);
-                            // As in ActualizarShare, each log entry is written immediately, while
-                            // the new rows are saved only by the SaveChanges below.
+                            // As in ActualizarShare, each log entry is written in the transaction
+                            // that the SaveChanges below commits with the new rows.
                             con.SP_CAL_Logs(User.Identity.Name, "Insersion de Share", "Insersión de Share " + sha.share + " para la EC " + division + " - " + subdivision + " - " + grupo + " - " + familia + " - " + subfamilia + " - " + tipotalla + " - " + sha.size + " de la temporada " + temporada);
                         }
 
@@ -441,6 +446,7 @@ namespace CalculadoraTallas.Controllers
                         // list inserts nothing, and the method still returns success (an empty
                         // share list does so after the duplicate check).
                         con.SaveChanges();
+                        transaccion.Commit();
                         return Json("");
                     }
                 }

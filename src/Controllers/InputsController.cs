@@ -82,9 +82,8 @@ namespace CalculadoraTallas.Controllers
             {
                 using (var db = new CalculadoraEntities())
                 {
-                    // Contains matches the season name anywhere in the value, so a short name can
-                    // also pick up years of other seasons that include it.
-                    var lista = db.CAL_Params.Where(x => x.season.Contains(temporada) && x.division == division).Select(x => x.season.Substring(x.season.Length - 5, 5)).Distinct().ToList();
+                    // The season name must be the whole value but its 5-character year suffix.
+                    var lista = db.CAL_Params.Where(x => x.season.Substring(0, x.season.Length - 5) == temporada && x.division == division).Select(x => x.season.Substring(x.season.Length - 5, 5)).Distinct().ToList();
                     var anios = new List<string>();
                     lista.ForEach(x =>
                     {
@@ -145,12 +144,12 @@ namespace CalculadoraTallas.Controllers
             }
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult UpdateParametros(List<CAL_Params> parametros)
         {
             try
             {
-                // This endpoint is not limited to POST, so the permission check is the only gate
-                // on updates.
                 if (!Permission.HaveAccess("INPUTS_UPDATE_SEASON"))
                 {
                     // The message is written into the response body ahead of the JSON null, so the
@@ -159,6 +158,7 @@ namespace CalculadoraTallas.Controllers
                     return Json(null);
                 }
                 using (var db = new CalculadoraEntities())
+                using (var transaccion = db.Database.BeginTransaction())
                 {
                     string valorAnterior = "";
                     parametros.ForEach(pa =>
@@ -171,15 +171,15 @@ namespace CalculadoraTallas.Controllers
                             valorAnterior = cap.paramValue;
                             cap.paramValue = pa.paramValue;
                             db.Entry(cap).State = System.Data.Entity.EntityState.Modified;
-                            // The log entry is written by the stored procedure immediately, before
-                            // SaveChanges; if saving later fails, log entries remain for values
-                            // that were not stored.
+                            // The log entry is written by the stored procedure in the same transaction
+                            // as SaveChanges, so it stays only if the values are stored.
                             db.SP_CAL_Logs(User.Identity.Name, "Actuazación de Parámetros", "Actualización de parámetro " + cap.paramName + " de " + valorAnterior + " a " + cap.paramValue + " para " + cap.division + " - " + cap.season);
                         }
                     });
                     // All changed values are saved in one call, so either every edit in the batch
                     // is stored or none is.
                     db.SaveChanges();
+                    transaccion.Commit();
                     return Json(true);
                 }
             }
@@ -191,12 +191,13 @@ namespace CalculadoraTallas.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult AddParametrosTemporada(string temporada, string anio, string division)
         {
             try
             {
-                // verificar si tiene permisos de actualizar
-                if (!Permission.HaveAccess("INPUTS_UPDATE_SEASON"))
+                // verificar si tiene permisos de crear una temporada
+                if (!Permission.HaveAccess("INPUTS_NEW_SEASON"))
                 {
                     Response.Write("No tiene permisos para agregar una nueva temporada - division");
                     return Json(null);

@@ -18,6 +18,7 @@ namespace CalculadoraTallas.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult ActualizarPackA(PackAUpdate packA)
         {
             try
@@ -47,6 +48,7 @@ namespace CalculadoraTallas.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult EliminarPackA(int id)
         {
             try

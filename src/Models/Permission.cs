@@ -81,9 +81,10 @@ namespace CalculadoraTallas.Models
         /// </summary>
         public static bool HavePermission(string permission)
         {
-            // Matches one activity name, ignoring case; a comma-separated list is compared as a
-            // single string. Fails if permissions is null.
-            return (SessionHelper.permissions.Where(x => x.activity.ToUpper() == permission.ToUpper()).FirstOrDefault() != null);
+            // Matches any of the comma-separated activity names, ignoring case. Fails if
+            // permissions is null.
+            var permisos = permission.ToUpper().Split(',').Select(p => p.Trim());
+            return (SessionHelper.permissions.Where(x => permisos.Contains(x.activity.ToUpper())).FirstOrDefault() != null);
         }
 
         /// <summary>
