@@ -83,7 +83,7 @@ namespace CalculadoraTallas.Models
         {
             // Matches any of the comma-separated activity names, ignoring case. Fails if
             // permissions is null.
-            var permisos = permission.ToUpper().Split(',').Select(p => p.Trim());
+            var permisos = permission.ToUpper().Split(',').Select(p => p.Trim()).ToList();
             return (SessionHelper.permissions.Where(x => permisos.Contains(x.activity.ToUpper())).FirstOrDefault() != null);
         }
 
