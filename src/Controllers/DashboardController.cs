@@ -97,9 +97,9 @@ namespace CalculadoraTallas.Controllers
             using(var con = new CalculadoraEntities()) {
                 // Every running row is loaded into memory just to count them. An empty table means
                 // no load is running.
-                var existeTemporada = con.CAL_ProcessTera.Where(x => x.running == true).ToList().Count();
+                var procesosEnCurso = con.CAL_ProcessTera.Where(x => x.running == true).ToList().Count();
 
-                if(existeTemporada >0)
+                if(procesosEnCurso >0)
                     return true;
             }
 
@@ -109,17 +109,17 @@ namespace CalculadoraTallas.Controllers
         private int iniciarProceso(string temp) {
             using(var con = new CalculadoraEntities()) {
                 
-                CAL_ProcessTera iniSeason = new CAL_ProcessTera();
-                iniSeason.mxUser = this.User.Identity.Name;
-                iniSeason.startHour = DateTime.Now;
-                iniSeason.season = temp;
-                iniSeason.running = true;
+                CAL_ProcessTera proceso = new CAL_ProcessTera();
+                proceso.mxUser = this.User.Identity.Name;
+                proceso.startHour = DateTime.Now;
+                proceso.season = temp;
+                proceso.running = true;
                 
                     
-                con.CAL_ProcessTera.Add(iniSeason);        
+                con.CAL_ProcessTera.Add(proceso);        
                 con.SaveChanges();
 
-                return iniSeason.idProcessTera;
+                return proceso.idProcessTera;
             }
 
 
@@ -221,7 +221,7 @@ namespace CalculadoraTallas.Controllers
                     // The seven columns together identify one product node in one season and size
                     // type. Each size in that group is expected to match at most one row.
                     var elementos = con.CAL_Sales.Where(x => x.division == division && x.subDivision == subdivision && x.comercialGroup == grupo && x.family == familia && x.subFamily == subfamilia && x.season == temporada && x.typeSize == tipotalla).ToList();
-                    String va = "";
+                    String valorAnterior = "";
                     share.ForEach(ele =>
                     {
                         // A size sent by the client that has no matching row gives null here.
@@ -229,15 +229,15 @@ namespace CalculadoraTallas.Controllers
                         // kept because the transaction is never committed.
                         var val = elementos.Where(s => s.size == ele.size).FirstOrDefault();
                         // The old value is captured before it is overwritten so the log can record
-                        // it as "from va to new".
-                        va = val.share.ToString();
+                        // it as "de valorAnterior a ele.share".
+                        valorAnterior = val.share.ToString();
                         if (val.share != ele.share)
                         {
                             val.share = ele.share;
                             con.Entry(val).State = EntityState.Modified;
                             // Each log call runs its stored procedure in the same transaction as
                             // SaveChanges, so the log entries stay only with the share changes.
-                            con.SP_CAL_Logs(User.Identity.Name, "Actualización de Share", "Actualización de Share para la EC " + division + " - " + subdivision + " - " + grupo + " - " + familia + " - " + subfamilia + " - " + tipotalla + " - " + ele.size + " de la temporada " + temporada + " de " + va + " a " + ele.share);
+                            con.SP_CAL_Logs(User.Identity.Name, "Actualización de Share", "Actualización de Share para la EC " + division + " - " + subdivision + " - " + grupo + " - " + familia + " - " + subfamilia + " - " + tipotalla + " - " + ele.size + " de la temporada " + temporada + " de " + valorAnterior + " a " + ele.share);
                         }
 
                     });
@@ -270,8 +270,8 @@ namespace CalculadoraTallas.Controllers
             {
                 using (CalculadoraEntities con = new CalculadoraEntities())
                 {
-                    var Clas = con.CAL_VIEW_CommercialStructure.Select(x => x.division).Distinct();
-                    return Json(Clas.ToList());
+                    var divisiones = con.CAL_VIEW_CommercialStructure.Select(x => x.division).Distinct();
+                    return Json(divisiones.ToList());
                 }
             }
             catch (Exception e)
@@ -289,8 +289,8 @@ namespace CalculadoraTallas.Controllers
             {
                 using (CalculadoraEntities con = new CalculadoraEntities())
                 {
-                    var Clas = con.CAL_VIEW_CommercialStructure.Where(x => x.division == division).Select(x => x.subDivision).Distinct();
-                    return Json(Clas.ToList());
+                    var subdivisiones = con.CAL_VIEW_CommercialStructure.Where(x => x.division == division).Select(x => x.subDivision).Distinct();
+                    return Json(subdivisiones.ToList());
                 }
             }
             catch (Exception e)
@@ -362,8 +362,8 @@ namespace CalculadoraTallas.Controllers
             {
                 using (CalculadoraEntities con = new CalculadoraEntities())
                 {
-                    var Clas = con.CAL_VIEW_SizeScale.Select(x => x.typeSize).Distinct();
-                    return Json(Clas.ToList());
+                    var tiposTalla = con.CAL_VIEW_SizeScale.Select(x => x.typeSize).Distinct();
+                    return Json(tiposTalla.ToList());
                 }
             }
             catch (Exception e)
@@ -383,8 +383,8 @@ namespace CalculadoraTallas.Controllers
                 {
                     // Sizes are returned in scale order, which is the same order ConsultarShare
                     // uses.
-                    var ses = con.CAL_VIEW_SizeScale.Where(x => x.typeSize == tipoTalla).OrderBy(x => x.SizeOrder).Select(x => x.size);
-                    return Json(ses.ToList());
+                    var tallas = con.CAL_VIEW_SizeScale.Where(x => x.typeSize == tipoTalla).OrderBy(x => x.SizeOrder).Select(x => x.size);
+                    return Json(tallas.ToList());
                 }
             }
             catch (Exception e)
