@@ -69,9 +69,9 @@ namespace CalculadoraTallas.Controllers
 
                     var ActivitiesOfProfile = (from x in ActivitiesWithProfiles select new { id = x.id, description = x.description, EXIST = "S" }).Union(permissionsActivitiesFalses);
 
-                    var ActivitiesFalses = (from q in ActivitiesOfProfile join a in activities on q.id equals a select new { id = q.id, description = q.description, EXIST = q.EXIST }).ToList();
+                    var ActivitiesRequested = (from q in ActivitiesOfProfile join a in activities on q.id equals a select new { id = q.id, description = q.description, EXIST = q.EXIST }).ToList();
 
-                    return Json(ActivitiesFalses);
+                    return Json(ActivitiesRequested);
                 }
             }
             catch (Exception ex)
