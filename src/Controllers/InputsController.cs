@@ -59,11 +59,10 @@ namespace CalculadoraTallas.Controllers
                     lista.ForEach(x =>
                     {
                         // Season values are a season name followed by a 5-character year suffix;
-                        // stripping the last 5 leaves the name, so "XX2024 " style entries
+                        // stripping the last 5 leaves the name, so "PV 2025" and "PV 2026"
                         // collapse to one name per season. A value shorter than 5 characters
                         // throws and the whole call returns null.
-                        var len = x.Length;
-                        temporadas.Add(x.Remove(len - 5, 5));
+                        temporadas.Add(x.Remove(x.Length - 5, 5));
                     });
                     return Json(temporadas.Distinct().OrderBy(x => x));
                 }
